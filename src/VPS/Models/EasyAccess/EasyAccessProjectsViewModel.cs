@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace AldaBex.VPS.Models.EasyAccess
+{
+    public class EasyAccessProjectsViewModel
+    {
+        public List<EasyAccessProject> EasyAccessProjects { get; set; }
+    }
+}
