@@ -7,6 +7,6 @@ namespace AldaBex.VPS.Models.CyvovoID
     {
         public string Status { get; set; }
         public string Message { get; set; }
-        public User User { get; set; }
+        public VPSUserDTO User { get; set; }
     }
 }
