@@ -31,6 +31,8 @@ from datetime import datetime
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, urlsplit
 
+from signalr import Hub
+
 HERE = os.path.dirname(os.path.abspath(__file__))
 HOST = '127.0.0.1'
 TOKENS = {}  # bearer token -> user, for every sign-in stand-in
@@ -273,15 +275,15 @@ class Topics(Service):
     """Topics: topics, comments, viewpoints, project settings and images, kept in memory; every
     change is told to the hub (signalr.py) of that project."""
 
-    def __init__(self, data, port, hub=None):
+    def __init__(self, data, port):
+        self.hub = Hub()
         super().__init__(data, port)
         self.topics, self.comments, self.viewpoints, self.settings = Store(), Store(), Store(), Store()
-        self.hub = hub
 
     def route_table(self):
         project, topic = r'/api/projects/([^/]+)', r'/api/projects/([^/]+)/topics/([^/]+)'
         comment = topic + r'/comments/([^/]+)'
-        return [
+        return self.hub.route_table() + [
             ('GET', project + '/topics/?', lambda s, r, p: (200, s.topics.list(p))),
             ('POST', project + '/topics/?', Topics.post_topic),
             ('GET', topic, lambda s, r, p, t: found(s.topics.get(p, t))),
@@ -303,8 +305,8 @@ class Topics(Service):
         ]
 
     def tell(self, project_id, event, item):
-        if self.hub is not None and item is not None:
-            self.hub.send_to_project(project_id, event, item)
+        if item is not None:
+            self.hub.send_to_project(project_id, event, [item])
         return item
 
     def post_topic(self, req, project_id):
