@@ -24,6 +24,7 @@ import json
 import os
 import re
 import secrets
+import ssl
 import sys
 import threading
 import uuid
@@ -137,20 +138,33 @@ def found(item, status=200):
 
 
 class Service:
-    """One stand-in service on its own port: its routes and its stored images."""
-    public_paths = ('/token', '/images/')
+    """One stand-in service on its own port, with its routes."""
+    public_paths = ()
 
     def __init__(self, data, port):
         self.data, self.port = data, port
-        self.images = {}
-        self.routes = [(method, re.compile(pattern + '$'), action) for method, pattern, action in
-                       [('POST', '/token', Service.sign_in), ('GET', r'/images/(\w+)', Service.image)] + self.route_table()]
+        self.routes = [(method, re.compile(pattern + '$'), action) for method, pattern, action in self.route_table()]
 
     def route_table(self):
         return []
 
     def is_public(self, path):
         return path.startswith(self.public_paths)
+
+    def project(self, project_id):
+        return next((p for p in self.data['projects'] if p['Id'] == project_id), None)
+
+
+class SignInService(Service):
+    """A service with its own token endpoint, and the images its callers upload."""
+    public_paths = ('/token', '/images/')
+
+    def __init__(self, data, port):
+        self.images = {}
+        super().__init__(data, port)
+
+    def route_table(self):
+        return [('POST', '/token', SignInService.sign_in), ('GET', r'/images/(\w+)', SignInService.image)]
 
     def url(self, path):
         return 'http://localhost:%d/%s' % (self.port, path)
@@ -179,9 +193,6 @@ class Service:
     def image(self, req, image_id):
         return found(self.images.get(image_id)) + ('image/jpeg',)
 
-    def project(self, project_id):
-        return next((p for p in self.data['projects'] if p['Id'] == project_id), None)
-
 
 def profile(user):
     return {k: v for k, v in user.items() if k not in ('Password', 'ClientSessionId', 'IdToken')}
@@ -204,11 +215,11 @@ def change_log(data, qms_project_id):
     return data['quadri']['changeLog'].get(str(qms_project_id), [])
 
 
-class CyvovoID(Service):
+class CyvovoID(SignInService):
     """Cyvovo ID: the token endpoint only."""
 
 
-class EasyAccess(Service):
+class EasyAccess(SignInService):
     """Easy Access: storage information, presentations, thumbnails, timeline, projects, user."""
 
     def __init__(self, data, port):
@@ -217,7 +228,7 @@ class EasyAccess(Service):
 
     def route_table(self):
         presentations, one = r'/api/projects/([^/]+)/presentations/?', r'/api/projects/([^/]+)/presentations/([^/]+)'
-        return [
+        return super().route_table() + [
             ('GET', '/api/presentations/storageinformation', lambda s, r: (200, s.data['storageInformation'])),
             ('GET', '/api/presentations/trimbimstorageinformation', lambda s, r: (200, s.data['trimbimStorageInformation'])),
             ('GET', presentations, lambda s, r, p: (200, s.presentations.list(p))),
@@ -271,7 +282,7 @@ class MapService(Service):
         return [m for m in self.data['maps'] if m['ProjectId'] == project_id]
 
 
-class Topics(Service):
+class Topics(SignInService):
     """Topics: topics, comments, viewpoints, project settings and images, kept in memory; every
     change is told to the hub (signalr.py) of that project."""
 
@@ -283,7 +294,7 @@ class Topics(Service):
     def route_table(self):
         project, topic = r'/api/projects/([^/]+)', r'/api/projects/([^/]+)/topics/([^/]+)'
         comment = topic + r'/comments/([^/]+)'
-        return self.hub.route_table() + [
+        return super().route_table() + self.hub.route_table() + [
             ('GET', project + '/topics/?', lambda s, r, p: (200, s.topics.list(p))),
             ('POST', project + '/topics/?', Topics.post_topic),
             ('GET', topic, lambda s, r, p, t: found(s.topics.get(p, t))),
@@ -348,21 +359,31 @@ class Topics(Service):
         return (400, 'No image part') if image_id is None else (200, {'Id': image_id, 'Url': self.url('images/' + image_id)})
 
 
-def serve(service):
+def serve(service, certificate=None):
     handler = type(type(service).__name__ + 'Handler', (Handler,), {'service': service})
     server = ThreadingHTTPServer((HOST, service.port), handler)
     server.daemon_threads = True
+    if certificate is not None:
+        context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+        context.load_cert_chain(*certificate)
+        server.socket = context.wrap_socket(server.socket, server_side=True)
     threading.Thread(target=server.serve_forever, daemon=True).start()
-    return server
+    print('%s on port %d' % (type(service).__name__, service.port))
 
 
 def main():
     path = sys.argv[1] if len(sys.argv) > 1 else os.path.join(HERE, 'data.json')
     with open(path) as f:
         data = json.load(f)
-    for service in (CyvovoID(data, 52741), EasyAccess(data, 52742), MapService(data, 52743), Topics(data, 52744)):
+    sys.modules.setdefault('services', sys.modules[__name__])  # quadri.py imports this module by name
+    import quadri
+    for service in (CyvovoID(data, 52741), EasyAccess(data, 52742), MapService(data, 52743), Topics(data, 52744), quadri.QuadriServer(data, 52745)):
         serve(service)
-        print('%s on port %d' % (type(service).__name__, service.port))
+    certificate = (os.path.join(HERE, 'localhost.crt'), os.path.join(HERE, 'localhost.key'))
+    if os.path.exists(certificate[0]):
+        serve(quadri.QuadriCloud(data, 52746), certificate)
+    else:
+        print('QuadriCloud not served: no stubs/localhost.crt (see README)')
     print('ready', flush=True)
     threading.Event().wait()
 

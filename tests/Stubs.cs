@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -27,6 +28,9 @@ namespace AldaBex.Tests
         public Stubs()
         {
             JObject data = JObject.Parse(File.ReadAllText(Path.Combine(Root, "stubs", "data.json")));
+            // Quadri project 900: a tagged task tree of 5001 nodes, past the proxies' 5000-node limit.
+            var tasks = new JArray(Enumerable.Range(1, 5000).Select(i => new JObject { ["ID"] = (90000 + i).ToString(), ["TAG"] = "T" + i }));
+            ((JArray)data["quadri"]["taskTypes"]).Add(new JObject { ["ID"] = "900", ["TAG"] = "LARGE", ["TaskTypes"] = tasks });
             File.WriteAllText(dataFile, data.ToString());
             process = Process.Start(new ProcessStartInfo("python3", "stubs/services.py \"" + dataFile + "\"")
             {
