@@ -16,7 +16,7 @@ localhost that the setup makes (stubs/localhost.crt and stubs/localhost.key, see
 """
 import xml.etree.ElementTree as ET
 
-from services import Service, parse_date
+from services import Service, change_log
 
 SOAP = 'http://schemas.xmlsoap.org/soap/envelope/'
 
@@ -43,7 +43,7 @@ class QuadriServer(Service):
         if operation is None:
             return 500, b'Unknown operation ' + request.tag.encode(), 'text/plain'
         answer = ET.Element(request.tag + 'Response')
-        operation(quadri, request, answer)
+        operation(self.data, request, answer)
         envelope = ET.Element('soap-env:Envelope', {'xmlns:soap-env': SOAP})
         ET.SubElement(envelope, 'soap-env:Body').append(answer)
         return 200, ET.tostring(envelope, encoding='utf-8'), 'text/xml; charset=utf-8'
@@ -89,19 +89,16 @@ def add_task_types(parent, nodes):
         add_task_types(element, children)
 
 
-def get_task_types(quadri, request, answer):
-    root = find_task_type(quadri['taskTypes'], request.find('TaskType').get('ID'))
+def get_task_types(data, request, answer):
+    root = find_task_type(data['quadri']['taskTypes'], request.find('TaskType').get('ID'))
     if root is not None:
         add_task_types(answer, tagged([root]) if request.find('TaskTypesFilter') is not None else [root])
 
 
-def get_change_log(quadri, request, answer):
-    transactions = quadri['changeLog'].get(request.find('Project').get('ID'), [])
+def get_change_log(data, request, answer):
     period = request.find('TransactionPeriod')
-    if period is not None:
-        start, end = parse_date(period.get('startTimestamp')), parse_date(period.get('endTimestamp'))
-        transactions = [t for t in transactions if start <= parse_date(t['DateTime']) <= end]
-    for transaction in transactions:
+    period = period.attrib if period is not None else {}
+    for transaction in change_log(data, request.find('Project').get('ID'), period.get('startTimestamp'), period.get('endTimestamp')):
         attributes = {k: transaction[k] for k in ('ID', 'DateTime', 'UserID', 'UserFullName', 'Description')}
         element = ET.SubElement(answer, 'Transaction', attributes)
         for kind in ('TaskUpdate', 'FeatureUpdate'):
@@ -118,10 +115,11 @@ def inside(x, y, polygon):
     return result
 
 
-def get_features(quadri, request, answer):
+def get_features(data, request, answer):
     """All of NVDB's forms: by feature type and feature id, by the feature query's selected types
     (one feature and one attribute with FeatureFilterById / SelectedAttributeType), inside the
     location query's polygon, or every feature of the task type and the task types below it."""
+    quadri = data['quadri']
     task_type = find_task_type(quadri['taskTypes'], request.find('TaskType').get('ID'))
     scope = subtree_ids(task_type) if task_type is not None else set()
     features = [f for f in quadri['features'] if f['TaskType'] in scope]

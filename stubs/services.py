@@ -133,8 +133,8 @@ class Store:
         return self.items.get(parent, {}).pop(item_id, None)
 
 
-def found(item, status=200):
-    return (status, item) if item is not None else (404, {'Message': 'Not found'})
+def found(item):
+    return (200, item) if item is not None else (404, {'Message': 'Not found'})
 
 
 class Service:
@@ -211,8 +211,13 @@ def parse_date(text):
     return datetime.fromisoformat(text.replace('Z', '')).replace(tzinfo=None)
 
 
-def change_log(data, qms_project_id):
-    return data['quadri']['changeLog'].get(str(qms_project_id), [])
+def change_log(data, qms_project_id, start=None, end=None):
+    """The Quadri project's transactions; only those within start and end when both are given."""
+    transactions = data['quadri']['changeLog'].get(str(qms_project_id), [])
+    if start and end:
+        start, end = parse_date(start), parse_date(end)
+        transactions = [t for t in transactions if start <= parse_date(t['DateTime']) <= end]
+    return transactions
 
 
 class CyvovoID(SignInService):
@@ -252,11 +257,7 @@ class EasyAccess(SignInService):
         project = self.project(project_id)
         if project is None:
             return found(None)
-        start, end = req.query.get('startDate'), req.query.get('endDate')
-        transactions = change_log(self.data, project['QmsProjectId'])
-        if start and end:
-            start, end = parse_date(start), parse_date(end)
-            transactions = [t for t in transactions if start <= parse_date(t['DateTime']) <= end]
+        transactions = change_log(self.data, project['QmsProjectId'], req.query.get('startDate'), req.query.get('endDate'))
         return 200, [dict(t, TaskUpdatesCount=len(t['TaskUpdates']), FeatureUpdatesCount=len(t['FeatureUpdates'])) for t in transactions]
 
     def vps_projects(self, req):
