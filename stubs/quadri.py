@@ -35,8 +35,7 @@ class QuadriServer(Service):
         refusal = self.refuse(req)
         if refusal is not None:
             return refusal
-        quadri = self.data['quadri']
-        if req.headers.get('ModelSchemaName') not in quadri['schemas']:
+        if req.headers.get('ModelSchemaName') not in self.data['quadri']['schemas']:
             return 503, b'Model unavailable', 'text/plain'
         request = ET.fromstring(req.body).find('{%s}Body' % SOAP)[0]
         operation = {'GetTaskTypes': get_task_types, 'GetChangeLog': get_change_log, 'GetFeatures': get_features}.get(request.tag)
