@@ -151,9 +151,6 @@ class Service:
     def is_public(self, path):
         return path.startswith(self.public_paths)
 
-    def project(self, project_id):
-        return next((p for p in self.data['projects'] if p['Id'] == project_id), None)
-
 
 class SignInService(Service):
     """A service with its own token endpoint, and the images its callers upload."""
@@ -248,6 +245,9 @@ class EasyAccess(SignInService):
             ('GET', '/user', lambda s, r: (200, profile(r.user))),
             ('GET', r'/user/project/([^/]+)/access', EasyAccess.access),
         ]
+
+    def project(self, project_id):
+        return next((p for p in self.data['projects'] if p['Id'] == project_id), None)
 
     def thumbnail(self, req):
         image_id = self.store_image(req)
