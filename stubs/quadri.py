@@ -7,12 +7,13 @@ GetChangeLogResponse); GetFeatures is answered as XML of the stand-in's own maki
 schema on record, else 503.
 
   Quadri server  http://localhost:52745/{ApplicationName}/soap   (QuadriDCMProxy, Address and Port)
-  Quadri Cloud   https://localhost:52746/quadri/soap            (QuadriCloudProxy, Address "localhost:52746")
+  Quadri Cloud   https://localhost:52746/{site}quadri/soap      (QuadriCloudProxy, Address "localhost:52746" + site)
 
 The on-premises form runs over plain HTTP and asks no Digest challenge: Debian's Mono HttpClient throws
 on any Digest challenge (InvalidProgramException in AuthenticationHelper.ComputeHash), a runtime fault.
-Quadri Cloud needs a bearer token on record (else 401) and HTTPS, with the self-signed certificate for
-localhost that the setup makes (stubs/localhost.crt and stubs/localhost.key, see README).
+Quadri Cloud needs a bearer token on record (else 401), asked at the site path that the data file
+gives the token (else 404), and HTTPS, with the self-signed certificate for localhost that the setup
+makes (stubs/localhost.crt and stubs/localhost.key, see README).
 """
 import xml.etree.ElementTree as ET
 
@@ -31,8 +32,8 @@ class QuadriServer(Service):
     def refuse(self, req):
         return None
 
-    def soap(self, req):
-        refusal = self.refuse(req)
+    def soap(self, req, *site):
+        refusal = self.refuse(req, *site)
         if refusal is not None:
             return refusal
         if req.headers.get('ModelSchemaName') not in self.data['quadri']['schemas']:
@@ -42,18 +43,27 @@ class QuadriServer(Service):
         if operation is None:
             return 500, b'Unknown operation ' + request.tag.encode(), 'text/plain'
         answer = ET.Element(request.tag + 'Response')
-        operation(self.data, request, answer)
+        try:
+            operation(self.data, request, answer)
+        except ValueError as error:
+            return 500, str(error).encode(), 'text/plain'
         envelope = ET.Element('soap-env:Envelope', {'xmlns:soap-env': SOAP})
         ET.SubElement(envelope, 'soap-env:Body').append(answer)
         return 200, ET.tostring(envelope, encoding='utf-8'), 'text/xml; charset=utf-8'
 
 
 class QuadriCloud(QuadriServer):
-    """Quadri Cloud: the same SOAP service, over HTTPS, for a bearer token on record."""
+    """Quadri Cloud: the same SOAP service, over HTTPS, for a bearer token on record at its site path."""
 
-    def refuse(self, req):
-        if req.bearer() not in self.data['quadri']['cloudTokens']:
+    def route_table(self):
+        return [('POST', r'(/(?:[^/]+/)*)quadri/soap', QuadriCloud.soap)]
+
+    def refuse(self, req, site):
+        tokens = self.data['quadri']['cloudTokens']
+        if req.bearer() not in tokens:
             return 401, b'Unauthorized', 'text/plain'
+        if tokens[req.bearer()] != site:
+            return 404, b'No Quadri Cloud site at ' + site.encode(), 'text/plain'
         return None
 
 
@@ -136,7 +146,7 @@ def get_features(data, request, answer):
             attribute = request.find('FeatureQuery/SelectedFeatureType/SelectedAttributeType').get('ID')
     points = request.find('LocationQuery/LocationFilter/LocationRequest/FreeShape/Point2DArray')
     if points is not None:
-        numbers = [float(n.replace(',', '.')) for n in points.text.split()]
+        numbers = [float(n) for n in points.text.split()]
         polygon = list(zip(numbers[0::2], numbers[1::2]))
         features = [f for f in features if inside(f['X'], f['Y'], polygon)]
     for feature in features:

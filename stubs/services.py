@@ -195,16 +195,8 @@ def profile(user):
     return {k: v for k, v in user.items() if k not in ('Password', 'ClientSessionId', 'IdToken')}
 
 
-DATE_FORMATS = ('%m/%d/%Y %H:%M:%S', '%m/%d/%Y %I:%M:%S %p', '%d/%m/%Y %H:%M:%S', '%d.%m.%Y %H:%M:%S', '%Y-%m-%d %H:%M:%S')
-
-
 def parse_date(text):
-    """A date in DateTime.ToString()'s forms (invariant, en-US, en-GB, de-DE), or ISO 8601."""
-    for form in DATE_FORMATS:
-        try:
-            return datetime.strptime(text, form)
-        except ValueError:
-            pass
+    """A date in ISO 8601, the form the services read in a query and hold in the data file."""
     return datetime.fromisoformat(text.replace('Z', '')).replace(tzinfo=None)
 
 
@@ -257,7 +249,10 @@ class EasyAccess(SignInService):
         project = self.project(project_id)
         if project is None:
             return found(None)
-        transactions = change_log(self.data, project['QmsProjectId'], req.query.get('startDate'), req.query.get('endDate'))
+        try:
+            transactions = change_log(self.data, project['QmsProjectId'], req.query.get('startDate'), req.query.get('endDate'))
+        except ValueError:
+            return 400, {'Message': 'The dates are not in ISO 8601.'}
         return 200, [dict(t, TaskUpdatesCount=len(t['TaskUpdates']), FeatureUpdatesCount=len(t['FeatureUpdates'])) for t in transactions]
 
     def vps_projects(self, req):

@@ -80,6 +80,9 @@ namespace AldaBex.Tests
             Assert.Equal("7", june.ID);
             Assert.Equal(1, june.TaskUpdatesCount);
             Assert.Equal(2, june.FeatureUpdates.Count);
+
+            var germanJune = await Stubs.InCulture("de-DE", () => proxy.GetProjectTimeline("1", new DateTime(2021, 6, 1), new DateTime(2021, 6, 30), token));
+            Assert.Equal("7", germanJune.Single().ID);
         }
 
         [Fact]

@@ -67,6 +67,9 @@ namespace AldaBex.Tests
 
             XElement square = await proxy.GetFeatures("100", "", "EPSG:25832", "EPSG:5941", 100, 50, 10, new[] { "1500025", "1500030" }, "NVDB");
             Assert.Equal(new[] { "9001", "9003" }, Ids(square));
+
+            XElement germanSquare = await Stubs.InCulture("de-DE", () => proxy.GetFeatures("100", "", "EPSG:25832", "EPSG:5941", 100.5, 50.5, 10, new[] { "1500025", "1500030" }, "NVDB"));
+            Assert.Equal(new[] { "9001", "9003" }, Ids(germanSquare));
         }
 
         [Fact]
@@ -74,6 +77,9 @@ namespace AldaBex.Tests
         {
             Assert.Equal(new[] { "7", "8" }, (await cloud.GetChangeLog("1", 100, "NVDB", null, null)).Select(t => t.ID));
             Assert.Equal("101", Assert.Single(await cloud.GetTaskTypesWithFilter("1", 100, "NVDB")).ID);
+
+            var site = new QuadriCloudProxy { Address = "localhost:52746/fleet", AccessToken = "cloud-token-fleet" };
+            Assert.Equal(new[] { "7", "8" }, (await site.GetChangeLog("1", 100, "NVDB", null, null)).Select(t => t.ID));
 
             var refused = new QuadriCloudProxy { Address = "localhost:52746", AccessToken = "not-on-record" };
             var error = await Assert.ThrowsAsync<QuadriDCMException>(() => refused.GetChangeLog("1", 100, "NVDB", null, null));

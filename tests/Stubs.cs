@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -60,6 +61,24 @@ namespace AldaBex.Tests
             using (var client = new HttpClient())
             {
                 return await client.GetByteArrayAsync(url);
+            }
+        }
+
+        /// <summary>
+        /// Starts the call under the named culture, which the request is built in, and gives the
+        /// thread its own culture back before the answer is awaited.
+        /// </summary>
+        public static Task<T> InCulture<T>(string name, Func<Task<T>> call)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(name);
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 

@@ -91,6 +91,8 @@ namespace AldaBex.Tests
             ViewPointImage uploaded = await proxy.UploadImage(image, await SignIn());
             Assert.False(string.IsNullOrEmpty(uploaded.Id));
             Assert.Equal(image, await Stubs.Download(uploaded.Url));
+
+            await Assert.ThrowsAsync<TopicsAPIException>(() => proxy.UploadImage(image, "not-a-token"));
         }
     }
 }

@@ -62,15 +62,15 @@ namespace AldaBex.CyvovoID
                 using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, new Uri(httpClient.BaseAddress, "/token")))
                 {
                     // With no options the request goes to "/token?". With only clientSessionId it
-                    // ends in a trailing "&". Values are added without escaping.
+                    // ends in a trailing "&". Values are escaped for the query.
                     string endPoint = "/token?";
                     if (!string.IsNullOrEmpty(clientSessionId))
                     {
-                        endPoint += "clientSessionId=" + clientSessionId + "&";
+                        endPoint += "clientSessionId=" + Uri.EscapeDataString(clientSessionId) + "&";
                     }
                     if (!string.IsNullOrEmpty(idToken))
                     {
-                        endPoint += "idToken=" + idToken;
+                        endPoint += "idToken=" + Uri.EscapeDataString(idToken);
                     }
                     // An absolute path in endPoint replaces any path in the base address, so the
                     // request always goes to host/token.

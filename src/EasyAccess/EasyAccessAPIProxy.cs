@@ -5,6 +5,7 @@ namespace AldaBex.EasyAccess
     using System;
     using System.Collections.Generic;
     using System.Configuration;
+    using System.Globalization;
     using System.Net.Http;
     using System.Threading.Tasks;
     using AldaBex.EasyAccess.Models;
@@ -86,14 +87,14 @@ namespace AldaBex.EasyAccess
         }
 
         /// <summary>
-        /// The client session id is appended to the query string without escaping, so characters
-        /// such as '&amp;' or '#' in it change the request.
+        /// The client session id is escaped for the query string, so characters such as '&amp;',
+        /// '+' or '#' in it reach the service as they are.
         /// </summary>
         public async Task<string> RequestAccessTokenFromClientSessionId(string clientSessionId)
         {
             using (HttpClient httpClient = EasyAccessHttpClient())
             {
-                using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, new Uri(httpClient.BaseAddress, "/token?clientSessionId=" + clientSessionId)))
+                using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, new Uri(httpClient.BaseAddress, "/token?clientSessionId=" + Uri.EscapeDataString(clientSessionId))))
                 {
                     Dictionary<string, string> formdata = new Dictionary<string, string>
                     {
@@ -122,14 +123,14 @@ namespace AldaBex.EasyAccess
         }
 
         /// <summary>
-        /// The id token is appended unescaped; the grant type is still "password" even though no
+        /// The id token is escaped for the query; the grant type is still "password" even though no
         /// credentials are sent.
         /// </summary>
         public async Task<string> RequestAccessTokenFromIdToken(string idToken)
         {
             using (HttpClient httpClient = EasyAccessHttpClient())
             {
-                using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, new Uri(httpClient.BaseAddress, "/token?idToken=" + idToken)))
+                using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, new Uri(httpClient.BaseAddress, "/token?idToken=" + Uri.EscapeDataString(idToken))))
                 {
                     Dictionary<string, string> formdata = new Dictionary<string, string>
                     {
@@ -331,8 +332,7 @@ namespace AldaBex.EasyAccess
 
         /// <summary>
         /// Sends the bytes as a multipart field "image" labelled as JPEG whatever their real
-        /// format. The status code is not checked, so an error body that is not a JSON string
-        /// surfaces as the parse error.
+        /// format. A non-success status throws, so an error body is never taken for the URL.
         /// </summary>
         public async Task<string> MakeThumbnail(byte[] image, string token)
         {
@@ -344,6 +344,10 @@ namespace AldaBex.EasyAccess
                 form.Add(content, @"image", "image.jpg");                
 
                 HttpResponseMessage response = await client.PostAsync("api/images/thumbnail", form);
+                if (!response.IsSuccessStatusCode)
+                {
+                    throw new EasyAccessAPIException("No OK response from the Presentations API");
+                }
 
                 try
                 {                    
@@ -357,7 +361,7 @@ namespace AldaBex.EasyAccess
         }
 
         /// <summary>
-        /// Dates are concatenated through DateTime.ToString, so their format follows the current
+        /// Dates are sent in the invariant sortable form (yyyy-MM-ddTHH:mm:ss), whatever the current
         /// culture, and a null date sends an empty value.
         /// </summary>
         public async Task<IEnumerable<QuadriDCMTransaction>> GetProjectTimeline(string projectID, DateTime? startDate, DateTime? endDate, string token)
@@ -366,7 +370,7 @@ namespace AldaBex.EasyAccess
             {
                 httpClient.DefaultRequestHeaders.Accept.Clear();
                 httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue(@"application/json"));
-                HttpResponseMessage response = await httpClient.GetAsync(@"projects/" + projectID + @"/timeline?startDate=" + startDate + @"&endDate=" + endDate);
+                HttpResponseMessage response = await httpClient.GetAsync(@"projects/" + projectID + @"/timeline?startDate=" + startDate?.ToString("s", CultureInfo.InvariantCulture) + @"&endDate=" + endDate?.ToString("s", CultureInfo.InvariantCulture));
 
                 // Unlike the presentation calls, the error message includes the status code and
                 // the response body.

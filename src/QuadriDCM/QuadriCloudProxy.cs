@@ -142,8 +142,10 @@ namespace AldaBex.QuadriDCM
                 throw new QuadriDCMException("Please provide a valid access token.");
             }
 
-            // Address is taken as host and optional path, and HTTPS is always used.
-            var baseAddress = new Uri(string.Format("https://{0}", Address, ""));
+            // Address is taken as host and optional path, and HTTPS is always used. The base address
+            // ends in "/" so that the relative "quadri/soap" goes below the path instead of replacing
+            // its last segment.
+            var baseAddress = new Uri(string.Format("https://{0}{1}", Address, Address.EndsWith("/") ? "" : "/"));
 
             var httpClient = new HttpClient { BaseAddress = baseAddress };
             httpClient.DefaultRequestHeaders.Accept.Clear();

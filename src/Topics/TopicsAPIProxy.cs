@@ -49,10 +49,10 @@ namespace AldaBex.Topics
                 using (var request = new HttpRequestMessage(HttpMethod.Post, new Uri(httpClient.BaseAddress, "/token")))
                 {
                     // With a session id the query string replaces the plain "/token" address; the
-                    // id is appended as given, without URL encoding.
+                    // id is escaped for the query.
                     if(!string.IsNullOrEmpty(clientSessionId)) 
                     {
-                        request.RequestUri = new Uri(httpClient.BaseAddress, "/token?clientSessionId=" + clientSessionId);
+                        request.RequestUri = new Uri(httpClient.BaseAddress, "/token?clientSessionId=" + Uri.EscapeDataString(clientSessionId));
                     }
                     // The token endpoint takes form-encoded fields, not JSON, so the credentials
                     // go in a FormUrlEncodedContent body.
@@ -531,9 +531,11 @@ namespace AldaBex.Topics
 
                 content.Add(imageContent, "image", "image.jpg");
 
-                // The status is not checked: an error response reaches the parser and ends either
-                // as a parse exception or as a ViewPointImage read from the error body.
                 var result = await client.PostAsync(@"api/images", content);
+                if (!result.IsSuccessStatusCode)
+                {
+                    throw new TopicsAPIException(@"No OK resonse from the Topics API");
+                }
 
                 try
                 {

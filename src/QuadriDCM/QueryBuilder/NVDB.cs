@@ -1,11 +1,13 @@
 using System;
+using System.Globalization;
 using System.Security;
 
 namespace AldaBex.QuadriDCM.QueryBuilder
 {
     /// <summary>
     /// Builds SOAP request bodies as strings. String ids pass through Escape, which keeps nulls as
-    /// null; numeric ids and coordinates are concatenated directly.
+    /// null; numeric ids are concatenated directly, and coordinates are written in the invariant
+    /// culture, with a point as the decimal separator.
     /// </summary>
     public class NVDB
     {
@@ -232,11 +234,11 @@ namespace AldaBex.QuadriDCM.QueryBuilder
                       "<LocationFilter>" +
                        "<LocationRequest>" +
                        "<FreeShape logicalOperator=\"AND\">" +
-                        "<Point2DArray>" + x1 + " " + y1 + " " +
-                                            x4 + " " + y4 + " " +
-                                            x3 + " " + y3 + " " +
-                                            x2 + " " + y2 + " " +
-                                            x1 + " " + y1 + " " +
+                        "<Point2DArray>" + string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3} {4} {5} {6} {7} {0} {1} ",
+                                            x1, y1,
+                                            x4, y4,
+                                            x3, y3,
+                                            x2, y2) +
                        "</Point2DArray>" +
                       "</FreeShape>" +
                       "</LocationRequest>" +
