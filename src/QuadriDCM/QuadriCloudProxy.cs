@@ -83,7 +83,7 @@ namespace AldaBex.QuadriDCM
             {
                 // The path is always "quadri/soap" relative to the base address, unlike the
                 // on-premises proxy where the application name is configurable.
-                var url = string.Format("{0}/soap", "quadri");
+                var url = "quadri/soap";
                 HttpResponseMessage response;
                 try
                 {

@@ -80,8 +80,7 @@ namespace AldaBex.Topics
                     try
                     {
                         var auth = await response.Content.ReadAsAsync<JObject>();
-                        string accessToken = (string)auth["access_token"];
-                        return accessToken;
+                        return (string)auth["access_token"];
                     }
                     catch (Exception ex)
                     {
