@@ -462,11 +462,11 @@ namespace AldaBex.EasyAccess
             }
         }
 
-            /// <summary>
-            /// Reports whether the current token's user can access the project; a denial may come
-            /// back as false or as a non-success status, and the latter throws.
-            /// </summary>
-            public async Task<bool> HasAccessToProject(long projectId, string token)
+        /// <summary>
+        /// Reports whether the current token's user can access the project; a denial may come
+        /// back as false or as a non-success status, and the latter throws.
+        /// </summary>
+        public async Task<bool> HasAccessToProject(long projectId, string token)
         {
             using (HttpClient httpClient = EasyAccessHttpClient(token))
             {
