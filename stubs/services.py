@@ -340,10 +340,10 @@ class Topics(SignInService):
 
     def first_viewpoints(self, req, project_id):
         """With firstonly=true the first viewpoint of each topic, else all of the project's."""
-        first = []
+        first, first_only = [], req.query.get('firstonly', '').lower() == 'true'
         for topic in self.topics.list(project_id):
             points = [v for c in self.comments.list(topic['Id']) for v in self.viewpoints.list(c['Id'])]
-            first += points[:1] if req.query.get('firstonly', '').lower() == 'true' else points
+            first += points[:1] if first_only else points
         return found(first or None)
 
     def post_settings(self, req, project_id):
